@@ -9,7 +9,6 @@
  */
 using System;
 using System.Linq;
-using System.ServiceModel;
 using Interfaces;
 using Interfaces.DB;
 using Interfaces.Event;
@@ -26,16 +25,11 @@ using SettingsConfig;
 using Utilities;
 using System.Collections.Specialized;
 using PaymentModules.Encashment.Facotory;
-using PaymentModules.Encashment.Providers;
-using Interfaces.Destination;
-using Interfaces.Events;
 using Interfaces.Printers;
 using Interfaces.Printers.Enum;
 using Interfaces.CashValidator;
 using Interfaces.CashValidator.Enums;
 using PaymentModules.Encashment;
-using Garvifen.BusinessObjects.Collections;
-using Garvifen.BusinessObjects.Destinations;
 using Garvifen.BusinessObjects.Encashment;
 using Garvifen.BusinessObjects.Enums;
 
@@ -326,8 +320,8 @@ namespace PaymentModules
         /// <summary>
         /// Builds context parameters for the factory, which returns a template and its parameters,
         /// and prints EncashCheckCount copies. With a count of zero or less nothing prints.
-        /// Printer, parameter and other exceptions are logged and swallowed here, so callers never
-        /// see them.
+        /// Parameter and other exceptions are logged and swallowed here; a printer error goes on
+        /// to the caller.
         /// </summary>
         private void PrintEncashCheck(ICheckPrint checkPrint, string userName, string userLogin, long cassetteId)
         {
@@ -355,9 +349,10 @@ namespace PaymentModules
                     Logger.InfoFormat("Печать чека инкассации #{0} закончена", i + 1);
                 }
             }
-            catch (PrinterException ex)
+            catch (PrinterException)
             {
-                Logger.ErrorFormat("{0}. Статус: {1}", ex.Message, ex.StatusCode);
+                // The printing caller logs and records the printer error.
+                throw;
             }
             catch (InvalidContextParamsException ex)
             {

@@ -1,0 +1,17 @@
+/*
+ * The terminal server's payments service contract: one session, disposed after use. A refused
+ * call throws StatusCodeException.
+ */
+using System;
+using Garvifen.BusinessObjects;
+
+namespace Garvifen.TerminalServer.PaymentsService
+{
+    public interface IPaymentsService : IDisposable
+    {
+        /// <summary>Takes one payment archived by Payment.ArchiveObject.</summary>
+        void DeliveryPaymentZip(byte[] paymentZip);
+
+        void CloseCassette(Cassette cassette);
+    }
+}

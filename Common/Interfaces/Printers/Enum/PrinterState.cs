@@ -1,0 +1,12 @@
+/*
+ * States of a receipt printer.
+ */
+namespace Interfaces.Printers.Enum
+{
+    public enum PrinterState
+    {
+        Ready,
+        NoPaper,
+        NotFound
+    }
+}

@@ -1,0 +1,63 @@
+/*
+ * Stand-in for the terminal server, which is not rebuilt here: an in-process server state behind
+ * IConnectionManager, handing out a new session each time. It unpacks and keeps the payments it
+ * takes, refusing one it already holds, and closes cassettes, refusing one closed before.
+ */
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Garvifen.BusinessObjects;
+using Garvifen.BusinessObjects.Archiver;
+using Garvifen.BusinessObjects.Exceptions;
+using Garvifen.BusinessObjects.Payments;
+using Garvifen.TerminalServer.PaymentsService;
+using Interfaces;
+
+namespace Stubs
+{
+    public class TerminalServerStub : IConnectionManager
+    {
+        public List<Payment> Payments { get; } = new List<Payment>();
+        public List<Cassette> ClosedCassettes { get; } = new List<Cassette>();
+
+        public IPaymentsService PaymentsService => new Session(this);
+
+        private class Session : IPaymentsService
+        {
+            private TerminalServerStub _server;
+
+            public Session(TerminalServerStub server)
+            {
+                _server = server;
+            }
+
+            private TerminalServerStub Server => _server ?? throw new ObjectDisposedException("PaymentsService");
+
+            public void DeliveryPaymentZip(byte[] paymentZip)
+            {
+                var payment = Archiver.ExtractPayment(paymentZip);
+                lock (Server)
+                {
+                    if (Server.Payments.Any(p => p.PayID == payment.PayID))
+                        throw new StatusCodeException(409, $"Платеж #{payment.PayID} уже принят");
+                    Server.Payments.Add(payment);
+                }
+            }
+
+            public void CloseCassette(Cassette cassette)
+            {
+                lock (Server)
+                {
+                    if (Server.ClosedCassettes.Any(c => c.Id == cassette.Id))
+                        throw new StatusCodeException(409, $"Кассета №{cassette.Id} уже закрыта");
+                    Server.ClosedCassettes.Add(cassette);
+                }
+            }
+
+            public void Dispose()
+            {
+                _server = null;
+            }
+        }
+    }
+}
