@@ -9,12 +9,14 @@ using System.Linq;
 using Garvifen.BusinessObjects;
 using Garvifen.BusinessObjects.Payments;
 using Interfaces.DB;
+using Interfaces.DB.Enums;
+using Interfaces.Device;
 using Interfaces.Event;
 using Microsoft.Data.Sqlite;
 
 namespace Database
 {
-    public class KioskDatabase : IDBPaymentContext, IDBEventManager
+    public class KioskDatabase : IDBPaymentContext, IDBEventManager, IDBKioskDeviceManager, IDBSettingsConfig, IDBKioskData
     {
         private readonly string _connectionString;
 
@@ -71,6 +73,21 @@ namespace Database
             Execute("INSERT INTO event_log (time, source, code, data) VALUES ($p0, $p1, $p2, $p3)",
                 DateTime.UtcNow, source.ToString(), code.ToString(), data);
         }
+
+        public void AddToKioskDevices(DeviceType deviceType, string model, string serial, string name)
+        {
+            Execute("INSERT OR REPLACE INTO kiosk_devices (device_type, model, serial, name, time_found) VALUES ($p0, $p1, $p2, $p3, $p4)",
+                deviceType.ToString(), model, serial, name, DateTime.UtcNow);
+        }
+
+        public string GetConfigValue(string key) => Scalar("SELECT value FROM kiosk_config WHERE key = $p0", key) as string;
+
+        public void AddToKioskConfigSettings(string key, string value, string description)
+        {
+            Execute("INSERT OR REPLACE INTO kiosk_config (key, value, description) VALUES ($p0, $p1, $p2)", key, value, description);
+        }
+
+        public string GetKioskProperty(KioskPropertyKeys key) => Scalar("SELECT value FROM kiosk_properties WHERE key = $p0", key.ToString()) as string;
 
         private T Run<T>(string sql, Func<SqliteCommand, T> action, object[] args)
         {

@@ -24,6 +24,23 @@ CREATE TABLE IF NOT EXISTS payment_params (
     name TEXT NOT NULL,
     value TEXT
 );
+CREATE TABLE IF NOT EXISTS kiosk_devices (
+    device_type TEXT NOT NULL,
+    model TEXT NOT NULL,
+    serial TEXT NOT NULL,
+    name TEXT,
+    time_found TEXT NOT NULL,
+    PRIMARY KEY (device_type, serial)
+);
+CREATE TABLE IF NOT EXISTS kiosk_config (
+    key TEXT PRIMARY KEY,
+    value TEXT,
+    description TEXT
+);
+CREATE TABLE IF NOT EXISTS kiosk_properties (
+    key TEXT PRIMARY KEY,
+    value TEXT
+);
 CREATE TABLE IF NOT EXISTS event_log (
     id INTEGER PRIMARY KEY AUTOINCREMENT,
     time TEXT NOT NULL,

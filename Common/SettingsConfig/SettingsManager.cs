@@ -23,6 +23,20 @@ namespace SettingsConfig
         /// <summary>The SQLite file, relative to the program's folder.</summary>
         public string DatabasePath { get; set; }
         public PrintersSettings PrintersSettings { get; set; } = new PrintersSettings();
+        public DeviceSettings DeviceSettings { get; set; } = new DeviceSettings();
+    }
+
+    public class DeviceSettings
+    {
+        /// <summary>The name of the dispenser's DeviceType: CVD, Cell or Syncotek.</summary>
+        public string DispenserType { get; set; }
+        public bool UseCoinAcceptor { get; set; }
+        public bool UsePosTerminal { get; set; }
+        public bool UseBarcodeScanner { get; set; }
+        public bool UseNfcReader { get; set; }
+        /// <summary>The name of the card reader's DeviceType, ETicketReader when there is one.</summary>
+        public string CardReaderType { get; set; }
+        public string CardReaderUrl { get; set; }
     }
 
     public class PrintersSettings

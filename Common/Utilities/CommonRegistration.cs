@@ -16,6 +16,9 @@ namespace Utilities
             DependencyManager.Register(() => new KioskDatabase(DependencyManager.Resolve<SettingsManager>().Settings.DatabasePath));
             DependencyManager.Register<IDBPaymentContext>(DependencyManager.Resolve<KioskDatabase>);
             DependencyManager.Register<IDBEventManager>(DependencyManager.Resolve<KioskDatabase>);
+            DependencyManager.Register<IDBKioskDeviceManager>(DependencyManager.Resolve<KioskDatabase>);
+            DependencyManager.Register<IDBSettingsConfig>(DependencyManager.Resolve<KioskDatabase>);
+            DependencyManager.Register<IDBKioskData>(DependencyManager.Resolve<KioskDatabase>);
         }
     }
 }

@@ -5,11 +5,19 @@ namespace Interfaces.Event
 {
     public enum EventSource
     {
-        PrinterModule
+        PrinterModule,
+        PRCELLDISPENSER,
+        PRCOINACCEPTOR,
+        BARCODE,
+        POSTERMINAL
     }
 
     public enum EventCode
     {
-        PrinterError
+        PrinterError,
+        DeviceConnectionLost,
+        DeviceConnected,
+        DeviceDisconnected,
+        PortChanged
     }
 }
