@@ -5,6 +5,7 @@
 using System;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using BarcodeReader;
 using DeviceManager;
 using DeviceManager.Builders;
@@ -170,7 +171,7 @@ namespace Tests
         }
 
         [Fact]
-        public void Polling_StartsOnOpen_AndStopsOnUninitialize()
+        public async Task Polling_StartsOnOpen_AndStopsOnUninitialize()
         {
             Config.AddToKioskConfigSettings("CoinAcceptorComPort", "3", null);
             var manager = (IInitializable)Manager<ICoinAcceptor>();
@@ -178,7 +179,7 @@ namespace Tests
 
             var stop = Run.OnBackgroundTask(manager.Uninitialize);
 
-            Assert.True(stop.Wait(TimeSpan.FromSeconds(5)));
+            Assert.Same(stop, await Task.WhenAny(stop, Task.Delay(TimeSpan.FromSeconds(5))));
         }
 
         [Fact]

@@ -3,6 +3,7 @@
  * registered by the program.
  */
 using Interfaces.CashValidator;
+using Interfaces.ClientService;
 using Interfaces.DB;
 using Interfaces.Device.Printer;
 using Interfaces.Modules;
@@ -20,7 +21,8 @@ namespace PaymentModules
         {
             DependencyManager.Register<IEncashmentManager>(() => new EncashmentManager());
             DependencyManager.Register<IPaymentsReceiver>(() => new PaymentsReceiver(
-                DependencyManager.Resolve<ICashValidator>(), DependencyManager.ResolveAll<IPrinter>()));
+                DependencyManager.Resolve<ICashValidator>(), DependencyManager.ResolveAll<IPrinter>(),
+                DependencyManager.Resolve<IClientServiceContext>(), DependencyManager.Resolve<IDBPaymentContext>()));
             DependencyManager.Register<ICheckPrint>(() => new CheckPrint());
             DependencyManager.Register<IXmlCheckPrint>(() => new XmlCheckPrint(), false);
             DependencyManager.Register<IEncashmentCheckFactory>(() => new EncashmentCheckFactory(DependencyManager.Resolve<IDBPaymentContext>()));

@@ -50,8 +50,8 @@ namespace Database
 
         public Payment CashPaymentToSend(string[] exceptPayIds)
         {
-            var payment = Query("SELECT id, service_id, amount, commission, created FROM payments WHERE closed = 1 AND sent = 0 ORDER BY id",
-                    r => new Payment { PayID = r.GetInt64(0), ServiceId = r.GetInt64(1), Amount = r.GetDecimal(2), Commission = r.GetDecimal(3), Created = r.GetDateTime(4) })
+            var payment = Query("SELECT id, service_id, amount, commission, created, paid FROM payments WHERE closed = 1 AND sent = 0 ORDER BY id",
+                    r => new Payment { PayID = r.GetInt64(0), ServiceId = r.GetInt64(1), Amount = r.GetDecimal(2), Commission = r.GetDecimal(3), Created = r.GetDateTime(4), Paid = r.GetBoolean(5) })
                 .FirstOrDefault(p => !exceptPayIds.Contains(p.PayID.ToString()));
             if (payment != null)
                 Query("SELECT name, value FROM payment_params WHERE pay_id = $p0",
@@ -60,6 +60,22 @@ namespace Database
         }
 
         public void MarkPaymentAsSent(long payId) => Execute("UPDATE payments SET sent = 1 WHERE id = $p0", payId);
+
+        public long AddPayment(long serviceId, decimal amount, decimal commission)
+        {
+            return (long)Scalar("INSERT INTO payments (service_id, amount, commission, created) VALUES ($p0, $p1, $p2, $p3) RETURNING id",
+                serviceId, amount, commission, DateTime.UtcNow);
+        }
+
+        public void SetPaymentState(long payId, bool paid, bool closed)
+        {
+            Execute("UPDATE payments SET paid = $p0, closed = $p1 WHERE id = $p2", paid, closed, payId);
+        }
+
+        public void InsertPaymentParam(long payId, string name, string value)
+        {
+            Execute("INSERT INTO payment_params (pay_id, name, value) VALUES ($p0, $p1, $p2)", payId, name, value);
+        }
 
         public long CloseCassette(int userId, DateTime timeRemoved)
         {

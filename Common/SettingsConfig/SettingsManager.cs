@@ -4,6 +4,7 @@
 using System;
 using System.IO;
 using System.Xml.Serialization;
+using Garvifen.BusinessObjects;
 
 namespace SettingsConfig
 {
@@ -24,6 +25,8 @@ namespace SettingsConfig
         public string DatabasePath { get; set; }
         public PrintersSettings PrintersSettings { get; set; } = new PrintersSettings();
         public DeviceSettings DeviceSettings { get; set; } = new DeviceSettings();
+        /// <summary>The service whose entry page the kiosk starts on.</summary>
+        public KioskService KioskService { get; set; }
     }
 
     public class DeviceSettings

@@ -1,8 +1,9 @@
 /*
- * Registers the shared classes: the settings, and the one database under each of its interfaces,
- * made on first use from the settings' path.
+ * Registers the shared classes: the settings, the one database under each of its interfaces, made
+ * on first use from the settings' path, and the basket.
  */
 using Database;
+using Interfaces.ClientService;
 using Interfaces.DB;
 using SettingsConfig;
 
@@ -19,6 +20,8 @@ namespace Utilities
             DependencyManager.Register<IDBKioskDeviceManager>(DependencyManager.Resolve<KioskDatabase>);
             DependencyManager.Register<IDBSettingsConfig>(DependencyManager.Resolve<KioskDatabase>);
             DependencyManager.Register<IDBKioskData>(DependencyManager.Resolve<KioskDatabase>);
+            DependencyManager.Register<IClientServiceContext>(() => new ClientServiceBasket());
+            DependencyManager.Register<IClientServiceManager>(DependencyManager.Resolve<IClientServiceContext>);
         }
     }
 }

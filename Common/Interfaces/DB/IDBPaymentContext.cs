@@ -24,6 +24,10 @@ namespace Interfaces.DB
         /// <summary>The oldest closed, unsent payment whose id is not in exceptPayIds, or null.</summary>
         Payment CashPaymentToSend(string[] exceptPayIds);
         void MarkPaymentAsSent(long payId);
+        /// <summary>Adds an open payment and returns its id.</summary>
+        long AddPayment(long serviceId, decimal amount, decimal commission);
+        void SetPaymentState(long payId, bool paid, bool closed);
+        void InsertPaymentParam(long payId, string name, string value);
         /// <summary>Closes the open cassette and returns its id.</summary>
         long CloseCassette(int userId, DateTime timeRemoved);
     }

@@ -28,5 +28,13 @@ namespace Interfaces.PaymentReceiver
         IEnumerable<IPrinter> Printers { get; }
         void SetErrorType(PR_ERROR_TYPE errorType, bool isSet);
         void SetErrorType(PR_DEVICE_ERROR_TYPE errorType, bool isSet);
+
+        /// <summary>Each basket item without a payment gets an open one, whose id becomes its KioskLockId.</summary>
+        void OpenAllCurrentItems();
+        void PayAllCurrentItems(bool paid);
+        /// <summary>Closes the items' payments with the result; clearBasket empties the basket after.</summary>
+        void CloseAllCurrentItems(bool clearBasket, bool paid);
+        /// <summary>Records each basket item as a paid, closed payment.</summary>
+        void PayClientServices();
     }
 }

@@ -8,6 +8,7 @@
  * service connection and disposes it, and the derived classes call them from a background thread.
  */
 using System;
+using System.Linq;
 using Dispatcher.Commands;
 using Dispatcher.Context;
 using Dispatcher.Controls;
@@ -29,6 +30,26 @@ namespace Dispatcher.Xaml.NCP.ViewModels
         /// </summary>
         protected static INCPContext NcpContext => ClientServiceContext.NCPContext;
         public static IClientService ClientService => ClientServiceManager.CurrentItem;
+
+        /// <summary>
+        /// The start of the basket's payment, for the card and the SMS-confirmed payment alike.
+        /// </summary>
+        protected static InStartNcpArgs CreateStartNcpArgs()
+        {
+            // Amounts are summed over all services: entries of 100 and 50 give PayAmount 150.
+            // A KioskLockId of 0 is sent as a null PayId.
+            var input = new InStartNcpArgs
+            {
+                PayAmount = ClientServiceManager.ClientServices.Sum(x => (x.UserMoneyInput ?? 0)),
+                CommAmount = ClientServiceManager.ClientServices.Sum(x => x.CommissionByPaySym),
+                PayMethodId = (int)ClientServiceContext.PayMethod,
+                ServiceId = ClientService.ServiceId,
+                PayId = ClientService.KioskLockId == 0 ? null : (long?)ClientService.KioskLockId,
+                Props = ClientService.Properties.ToDictionary(pair => pair.Key, pair => (object)pair.Value),
+            };
+
+            return input;
+        }
 
         protected void StartNcp(InStartNcpArgs args, Action onSuccessCallback)
         {

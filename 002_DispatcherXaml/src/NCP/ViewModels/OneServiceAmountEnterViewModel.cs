@@ -57,6 +57,8 @@ namespace Dispatcher.Xaml.NCP.ViewModels
             }
         }
         
+        public decimal PaySumWithCommission => ClientService.PaySumWithCommission;
+
         /// <summary>
         /// Set before navigation, so when the page is torn down Uninitialize keeps the entered
         /// amount for the next page.

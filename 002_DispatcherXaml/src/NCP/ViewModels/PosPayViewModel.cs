@@ -101,19 +101,7 @@ namespace Dispatcher.Xaml.NCP.ViewModels
             _posManager.PaymentStateChanged += PosManagerOnPaymentStateChanged;
             Run.OnBackgroundThread(() =>
             {
-                // Amounts are summed over all services: entries of 100 and 50 give PayAmount 150.
-                // A KioskLockId of 0 is sent as a null PayId.
-                var input = new InStartNcpArgs
-                {
-                    PayAmount = ClientServiceManager.ClientServices.Sum(x => (x.UserMoneyInput ?? 0)),
-                    CommAmount = ClientServiceManager.ClientServices.Sum(x => x.CommissionByPaySym),
-                    PayMethodId = (int)ClientServiceContext.PayMethod,
-                    ServiceId = ClientService.ServiceId,
-                    PayId = ClientService.KioskLockId == 0 ? null : (long?)ClientService.KioskLockId,
-                    Props = ClientService.Properties.ToDictionary(pair => pair.Key, pair => (object)pair.Value),
-                };
-
-                StartNcp(input, StartPay);
+                StartNcp(CreateStartNcpArgs(), StartPay);
             });
         }
 

@@ -13,6 +13,7 @@ namespace Garvifen.BusinessObjects.Payments
         public decimal Amount { get; set; }
         public decimal Commission { get; set; }
         public DateTime Created { get; set; }
+        public bool Paid { get; set; }
         public Dictionary<string, string> Params { get; set; } = new Dictionary<string, string>();
     }
 }

@@ -4,6 +4,7 @@
  */
 using System;
 using Garvifen.BusinessObjects;
+using Garvifen.BusinessObjects.NonCashPayments;
 
 namespace Garvifen.TerminalServer.PaymentsService
 {
@@ -13,5 +14,9 @@ namespace Garvifen.TerminalServer.PaymentsService
         void DeliveryPaymentZip(byte[] paymentZip);
 
         void CloseCassette(Cassette cassette);
+
+        StartNcpResult StartNcp(InStartNcpArgs args);
+
+        ConfirmNcpResult ConfirmNcp(InConfirmNcpArgs args);
     }
 }
