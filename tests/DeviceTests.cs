@@ -188,9 +188,12 @@ namespace Tests
             var receiver = DependencyManager.Resolve<IPaymentsReceiver>();
             var builder = new CoinAcceptorBuilder(_coinAcceptor, receiver, DependencyManager.Resolve<IDBEventManager>(), DependencyManager.Resolve<SettingsManager>());
             var alive = true;
+            var unplugged = false;
             var pings = 0;
+            // An open device is watched too.
+            _coinAcceptor.Open(3);
             builder.StartPolling(EventSource.PRCOINACCEPTOR, PR_DEVICE_ERROR_TYPE.SALE_BILL_ACCEPTOR, TimeSpan.FromMilliseconds(10),
-                () => { pings++; return alive; });
+                () => { pings++; return unplugged ? throw new InvalidOperationException("unplugged") : alive; });
 
             WaitFor(() => pings > 1);
             alive = false;
@@ -199,6 +202,17 @@ namespace Tests
             WaitFor(() => pings > seen + 3);
             alive = true;
             WaitFor(() => Logged("Снята ошибка SALE_BILL_ACCEPTOR"));
+            unplugged = true;
+            WaitFor(() => Events("DeviceConnectionLost") == 2);
+
+            var pos = new PosBuilder(new PosTerminalStub(9), receiver, DependencyManager.Resolve<IDBEventManager>(),
+                DependencyManager.Resolve<SettingsManager>(), DependencyManager.Resolve<IDBKioskDeviceManager>());
+            var posPings = 0;
+            pos.Device.Open(9);
+            pos.StartPolling(EventSource.POSTERMINAL, PR_DEVICE_ERROR_TYPE.SALE_CARD_TERMINAL, TimeSpan.FromMilliseconds(10), () => ++posPings > 0);
+            WaitFor(() => posPings > 0);
+            pos.StopPolling();
+
             receiver.SetState(PrState.WaitingPayment);
             Thread.Sleep(50);
             seen = pings;
@@ -206,8 +220,8 @@ namespace Tests
             builder.StopPolling();
 
             Assert.Equal(seen, pings);
-            Assert.Equal(1, Events("DeviceConnectionLost"));
-            Assert.Single(Log.GetEvents(), e => e.RenderedMessage == "Установлена ошибка SALE_BILL_ACCEPTOR");
+            Assert.Equal(2, Events("DeviceConnectionLost"));
+            Assert.Equal(2, Log.GetEvents().Count(e => e.RenderedMessage == "Установлена ошибка SALE_BILL_ACCEPTOR"));
         }
     }
 }

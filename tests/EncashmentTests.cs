@@ -146,7 +146,7 @@ namespace Tests
             AddPrinter(3);
             Settings.PrintersSettings.WorkWithoutPrinter = workWithoutPrinter;
 
-            Assert.True(Encashment.PrintEncashCheck(1, "Иванов", "ivanov", AddCassette(100, 1)));
+            Assert.False(Encashment.PrintEncashCheck(1, "Иванов", "ivanov", AddCassette(100, 1)));
 
             Assert.Single(Sql("SELECT 1 FROM event_log WHERE source = 'PrinterModule' AND code = 'PrinterError'"));
             Assert.Equal(!workWithoutPrinter, Logged("Установлена ошибка PRINTER_FAILED"));

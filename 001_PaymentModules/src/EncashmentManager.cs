@@ -310,10 +310,11 @@ namespace PaymentModules
                 {
                     PaymentsReceiver.SetErrorType(PR_ERROR_TYPE.PRINTER_FAILED, true);
                 }
+
+                return false;
             }
 
-            // Reached after a successful print and also after a caught PrinterException. False
-            // comes only from the two early exits above.
+            // Reached only after a successful print.
             return true;
         }
 

@@ -82,6 +82,8 @@ namespace DeviceManager.Builders
 					}
 					catch (Exception ex)
 					{
+						// A ping that throws counts as a dead device.
+						isAlive = false;
 						Logger.Error($"Отсуствует соединение с {eventSource}");
 						Logger.Error(ex.Message, ex);
 					}

@@ -27,12 +27,10 @@ namespace DeviceManager.Builders
 		}
 
 	    /// <summary>
-	    /// Polling skips a round while a payment is awaited, while the device is initialized, or
-	    /// while it is not inhibiting. With a null device, none of the three holds, so it is not
-	    /// busy.
+	    /// Polling skips a round while a payment is awaited or while the device is not inhibiting.
+	    /// With a null device, neither holds, so it is not busy.
 	    /// </summary>
 	    public override bool IsBusy => PaymentsReceiver.State == PrState.WaitingPayment
-	                                   || (Device?.IsInitialized ?? false)
 	                                   || Device?.IsInhibiting == false;
 
         public override DeviceType DeviceType => DeviceType.CoinAcceptor;

@@ -39,11 +39,10 @@ namespace DeviceManager.Builders
 		}
 
 		/// <summary>
-		/// A poll round is skipped while a payment is awaited, while the terminal is initialized,
-		/// or while the terminal reports itself busy; a null device is not busy.
+		/// A poll round is skipped while a payment is awaited or while the terminal reports itself
+		/// busy; a null device is not busy.
 		/// </summary>
 		public override bool IsBusy => PaymentsReceiver.State == PrState.WaitingPayment
-									   || (Device?.IsInitialized ?? false)
 									   || Device?.IsBusy == true;
 
 		
@@ -68,12 +67,18 @@ namespace DeviceManager.Builders
 						if (!Device.Open(comPort))
 							return false;
 
-						var serial = Device.GetSerial();
-						var model = Device.GetModel();
-
-						// The terminal is closed before logging, so it stays closed between poll
-						// rounds.
-						Device.Close();
+						string serial, model;
+						try
+						{
+							serial = Device.GetSerial();
+							model = Device.GetModel();
+						}
+						finally
+						{
+							// The terminal is closed before logging, even when a read throws, so it
+							// stays closed between poll rounds.
+							Device.Close();
+						}
 
 						Logger.Info("Устройство обнаружено. Модель: " + model + ". Серийный номер " + serial);
 						// Every successful round records the device again, not only the first one.

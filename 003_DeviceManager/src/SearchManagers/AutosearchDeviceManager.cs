@@ -30,12 +30,12 @@ namespace DeviceManager.SearchManagers
 
 		public override bool Search()
 		{
+			// Once IsInitialized is true, Search reports success without touching the device.
+			if (IsInitialized)
+				return true;
+
 			try
 			{
-				// Once IsInitialized is true, Search reports success without touching the device.
-				if (IsInitialized)
-					return true;
-
 				var state = Open();
 
 				if (!state)

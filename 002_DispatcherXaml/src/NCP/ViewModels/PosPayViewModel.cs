@@ -218,13 +218,22 @@ namespace Dispatcher.Xaml.NCP.ViewModels
                         }
                     }
 
-                    // Closing the items is skipped if an earlier step throws.
                     ModuleContext.PaymentsReceiver.CloseAllCurrentItems(false, result);
                 }
             }
             catch (Exception e)
             {
                 Logger.Error(e.Message, e);
+                try
+                {
+                    // The items opened above are closed with the result so far, so a failed step
+                    // leaves none of them open.
+                    ModuleContext.PaymentsReceiver.CloseAllCurrentItems(false, result);
+                }
+                catch (Exception closeError)
+                {
+                    Logger.Error(closeError.Message, closeError);
+                }
             }
 
             finally
