@@ -45,7 +45,7 @@ namespace Tests
             var item = AddService(333.33m);
 
             Assert.Equal(333.33m, item.UserMoneyInput);
-            Assert.Equal(8.33m, item.CommissionByPaySym);
+            Assert.Equal(8.33m, item.CommissionByPaySum);
             Assert.Equal(341.66m, item.PaySumWithCommission);
         }
 

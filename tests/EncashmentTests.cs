@@ -10,7 +10,7 @@ using Interfaces.CashValidator.Enums;
 using Interfaces.DB;
 using Interfaces.Modules;
 using Interfaces.PaymentReceiver;
-using PaymentModules.Encashment.Facotory;
+using PaymentModules.Encashment.Factory;
 using Utilities;
 using Xunit;
 

@@ -29,7 +29,7 @@ namespace Database
 
         public long LastOpenCassetteId => (long)Scalar("SELECT IFNULL(MAX(id), 0) FROM cassettes");
 
-        public long LastCasetteId => (long)Scalar("SELECT IFNULL(MAX(id), 0) FROM cassettes WHERE time_removed IS NOT NULL");
+        public long LastCassetteId => (long)Scalar("SELECT IFNULL(MAX(id), 0) FROM cassettes WHERE time_removed IS NOT NULL");
 
         public Cassette LastOpenCassette => Query("SELECT id, time_inserted FROM cassettes ORDER BY id DESC LIMIT 1",
             r => new Cassette { Id = r.GetInt64(0), TimeInserted = r.GetDateTime(1) }).FirstOrDefault();

@@ -24,7 +24,7 @@ using Garvifen.TerminalServer.PaymentsService;
 using SettingsConfig;
 using Utilities;
 using System.Collections.Specialized;
-using PaymentModules.Encashment.Facotory;
+using PaymentModules.Encashment.Factory;
 using Interfaces.Printers;
 using Interfaces.Printers.Enum;
 using Interfaces.CashValidator;
@@ -268,9 +268,9 @@ namespace PaymentModules
 
         public bool PrintEncashCheck(int userId, string userName, string userLogin)
         {
-            // Uses LastCasetteId rather than LastOpenCassetteId, so a receipt can be reprinted for
+            // Uses LastCassetteId rather than LastOpenCassetteId, so a receipt can be reprinted for
             // a cassette that is already closed.
-            var cassetteId = PaymentContextManager.LastCasetteId;
+            var cassetteId = PaymentContextManager.LastCassetteId;
             return PrintEncashCheck(userId, userName, userLogin, cassetteId);
         }
 

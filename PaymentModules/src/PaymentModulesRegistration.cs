@@ -9,7 +9,7 @@ using Interfaces.Device.Printer;
 using Interfaces.Modules;
 using Interfaces.PaymentReceiver;
 using Interfaces.Printers;
-using PaymentModules.Encashment.Facotory;
+using PaymentModules.Encashment.Factory;
 using PaymentModules.Printers;
 using Utilities;
 

@@ -56,7 +56,7 @@ namespace PaymentModules
         {
             foreach (var item in _basket.ClientServices.Where(s => s.KioskLockId == 0))
             {
-                item.KioskLockId = _paymentContext.AddPayment(item.ServiceId, item.UserMoneyInput ?? 0, item.CommissionByPaySym);
+                item.KioskLockId = _paymentContext.AddPayment(item.ServiceId, item.UserMoneyInput ?? 0, item.CommissionByPaySum);
                 item.Properties.Foreach(p => _paymentContext.InsertPaymentParam(item.KioskLockId, p.Key, p.Value));
                 Logger.InfoFormat("Открыт платеж #{0} по услуге {1}", item.KioskLockId, item.ServiceId);
             }

@@ -59,8 +59,8 @@ namespace Interfaces.ClientService
 
         public decimal UserMoneyCash { get; set; }
         public decimal TotalCashSum { get; set; }
-        public decimal CommissionByPaySym => Math.Round((UserMoneyInput ?? 0) * Service.Service.Commission / 100, 2);
-        public decimal PaySumWithCommission => (UserMoneyInput ?? 0) + CommissionByPaySym;
+        public decimal CommissionByPaySum => Math.Round((UserMoneyInput ?? 0) * Service.Service.Commission / 100, 2);
+        public decimal PaySumWithCommission => (UserMoneyInput ?? 0) + CommissionByPaySum;
         public long ServiceId => Service.Service.Id;
         public long KioskLockId { get; set; }
         public IDictionary<string, string> Properties { get; } = new Dictionary<string, string>();

@@ -18,7 +18,7 @@ namespace Interfaces.ClientService
         decimal? UserMoneyInput { get; set; }
         decimal UserMoneyCash { get; set; }
         decimal TotalCashSum { get; set; }
-        decimal CommissionByPaySym { get; }
+        decimal CommissionByPaySum { get; }
         decimal PaySumWithCommission { get; }
         long ServiceId { get; }
         /// <summary>The id of the payment held for this service, 0 when none.</summary>

@@ -15,7 +15,7 @@ namespace Interfaces.DB
     {
         long LastOpenCassetteId { get; }
         /// <summary>The cassette closed last.</summary>
-        long LastCasetteId { get; }
+        long LastCassetteId { get; }
         Cassette LastOpenCassette { get; }
         List<CassetteBillInfo> GetCassetteBillsInfo(long cassetteId);
         DateTime? GetCassetteRemovedTime(long cassetteId);

@@ -41,7 +41,7 @@ namespace Dispatcher.Xaml.NCP.ViewModels
             var input = new InStartNcpArgs
             {
                 PayAmount = ClientServiceManager.ClientServices.Sum(x => (x.UserMoneyInput ?? 0)),
-                CommAmount = ClientServiceManager.ClientServices.Sum(x => x.CommissionByPaySym),
+                CommAmount = ClientServiceManager.ClientServices.Sum(x => x.CommissionByPaySum),
                 PayMethodId = (int)ClientServiceContext.PayMethod,
                 ServiceId = ClientService.ServiceId,
                 PayId = ClientService.KioskLockId == 0 ? null : (long?)ClientService.KioskLockId,

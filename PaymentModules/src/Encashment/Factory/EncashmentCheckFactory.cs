@@ -9,7 +9,7 @@ using System.IO;
 using System.Linq;
 using Interfaces.DB;
 
-namespace PaymentModules.Encashment.Facotory
+namespace PaymentModules.Encashment.Factory
 {
     public interface IEncashmentCheckFactory
     {
