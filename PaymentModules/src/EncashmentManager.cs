@@ -257,7 +257,7 @@ namespace PaymentModules
         {
             var checkPrint = DependencyManager.Resolve<IXmlCheckPrint>();
 
-            PrintEncashCheck((ICheckPrint)checkPrint, userName, userLogin, cassetteId);
+            PrintEncashCheck(checkPrint, userName, userLogin, cassetteId);
 
             var html = EncashmentCheckToHtmlConverter.ToHtml(checkPrint.Text);
 

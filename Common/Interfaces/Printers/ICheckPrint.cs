@@ -15,7 +15,7 @@ namespace Interfaces.Printers
             bool cutPaper, bool printLogo, bool feedPaper, bool throwOnError);
     }
 
-    public interface IXmlCheckPrint
+    public interface IXmlCheckPrint : ICheckPrint
     {
         string Text { get; }
     }

@@ -47,7 +47,7 @@ namespace PaymentModules.Printers
         }
     }
 
-    internal class XmlCheckPrint : ICheckPrint, IXmlCheckPrint
+    internal class XmlCheckPrint : IXmlCheckPrint
     {
         public string Text { get; private set; }
 
