@@ -19,13 +19,13 @@ namespace DeviceManager.Builders
 		/// This is the barcode reader's search manager, not the reader itself, so the reader is
 		/// opened on whatever port that manager uses.
 		/// </summary>
-		private readonly IDeviceSearchManager<IMindeoBarcodeReader> _barcodeReader;
+		private readonly IDeviceSearchManager<IMindeoBarcodeReader> _barcodeReaderManager;
 		private readonly SettingsManager _settingsManager;
 		public SyncotekDispenserBuilder(ISyncotekDispenser dispenser,
-			IDeviceSearchManager<IMindeoBarcodeReader> barcodeReader, SettingsManager settingsManager)
+			IDeviceSearchManager<IMindeoBarcodeReader> barcodeReaderManager, SettingsManager settingsManager)
 		{
 			Device = dispenser;
-			_barcodeReader = barcodeReader;
+			_barcodeReaderManager = barcodeReaderManager;
 			_settingsManager = settingsManager;
 		}
 
@@ -47,7 +47,7 @@ namespace DeviceManager.Builders
 
 			// If the reader does not open, Close shuts both the dispenser and the reader, so this
 			// failure leaves neither open.
-			if (!_barcodeReader.Open())
+			if (!_barcodeReaderManager.Open())
 			{
 				Close();
 				return false;
@@ -66,7 +66,7 @@ namespace DeviceManager.Builders
 		{
 			// Closing the dispenser always closes the reader too, through its manager.
 			Device?.Close();
-			_barcodeReader.Close();
+			_barcodeReaderManager.Close();
 		}
 
 		public ISyncotekDispenser Device { get; } 
