@@ -1,6 +1,6 @@
 /*
- * Jobs D1-D5 through the registered search managers and the device stand-ins, then the rules they
- * rest on.
+ * Device probe, search, open and polling through the registered search managers and the device
+ * stand-ins, then the rules they rest on.
  */
 using System;
 using System.Linq;

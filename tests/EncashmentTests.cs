@@ -1,5 +1,6 @@
 /*
- * Jobs E1-E4 through the registered EncashmentManager, then the rules they rest on.
+ * Cash collection, remote collection and the receipt through the registered EncashmentManager, then
+ * the rules they rest on.
  */
 using System;
 using System.Collections.Specialized;
