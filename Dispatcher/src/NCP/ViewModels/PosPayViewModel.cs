@@ -307,18 +307,18 @@ namespace Dispatcher.Xaml.NCP.ViewModels
 
                     ModuleContext.ClientServiceContext.ClearContext();
 
-                    foreach (var save in savedServices)
+                    foreach (var savedService in savedServices)
                     {
-                        ClientServiceManager.AddService(save.Service);
-                        save.Properties.Foreach(v =>
+                        ClientServiceManager.AddService(savedService.Service);
+                        savedService.Properties.Foreach(v =>
                             ClientServiceManager.CurrentItem[v.Key, VariableType.String] = v.Value);
 
                         ClientServiceManager.CurrentItem["ClientService.UserMoneyInput"] =
-                            save.UserMoneyInput;
+                            savedService.UserMoneyInput;
                         ClientServiceManager.CurrentItem.IsValid = true;
-                        ClientServiceManager.CurrentItem.DisplayData = save.DisplayData;
-                        ClientServiceManager.CurrentItem.PayDesc = save.PayDesc;
-                        ClientServiceManager.CurrentItem.EntryPage = save.EntryPage;
+                        ClientServiceManager.CurrentItem.DisplayData = savedService.DisplayData;
+                        ClientServiceManager.CurrentItem.PayDesc = savedService.PayDesc;
+                        ClientServiceManager.CurrentItem.EntryPage = savedService.EntryPage;
                     }
 
                     ModuleContext.ClientServiceContext.RemoveInvalidServices();
